@@ -3,18 +3,22 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Connectivity.PreviewHandler.COMInterop;
+using Connectivity.PreviewHandler.Utils;
+using Microsoft.Win32;
 
 namespace Connectivity.PreviewHandler.Core
 {
   /// <summary>
   /// Base class for preview handlers: shows the control of CreatePreviewHandlerControl in the
-  /// preview host's window.
+  /// preview host's window, and registers the handler from its PreviewHandlerAttribute.
   /// </summary>
   [ComVisible(true)]
   public abstract class PreviewHandler : IPreviewHandler, IOleWindow, IObjectWithSite
   {
 
     private const uint c_S_FALSE = 1;
+    private const string c_previewHandlers = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\PreviewHandlers";
+    private const string c_previewHandlerShellEx = "\\shellex\\{8895B1C6-B41F-4C1C-A562-0D564250836F}";
 
     private readonly PreviewHandlerControl m_control;
     private IntPtr m_parentHwnd;
@@ -133,6 +137,83 @@ namespace Connectivity.PreviewHandler.Core
     void IObjectWithSite.GetSite(ref Guid riid, out object ppvSite)
     {
       ppvSite = this.m_site;
+    }
+
+    /// <summary>
+    /// Called by COM registration: makes a class that carries PreviewHandlerAttribute the preview
+    /// handler of its extensions, run by the preview handler surrogate host.
+    /// </summary>
+    [ComRegisterFunction]
+    public static void Register(Type t)
+    {
+      PreviewHandlerAttribute attr = (PreviewHandlerAttribute)Attribute.GetCustomAttribute(t, typeof(PreviewHandlerAttribute));
+      if (attr == null)
+      {
+        return;
+      }
+
+      string guid = t.GUID.ToString("B");
+      using (RegistryKey key = Registry.ClassesRoot.CreateSubKey("CLSID\\" + guid))
+      {
+        key.SetValue("DisplayName", attr.Name);
+        key.SetValue("AppID", attr.AppId);
+      }
+
+      using (RegistryKey key = Registry.ClassesRoot.CreateSubKey("AppID\\" + attr.AppId))
+      {
+        key.SetValue("DllSurrogate", "%SystemRoot%\\prevhost.exe", RegistryValueKind.ExpandString);
+      }
+
+      using (RegistryKey key = Registry.LocalMachine.CreateSubKey(c_previewHandlers))
+      {
+        key.SetValue(guid, attr.Name);
+      }
+
+      foreach (string extension in attr.Extension.Split(';'))
+      {
+        using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(extension + c_previewHandlerShellEx))
+        {
+          key.SetValue(null, guid);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Called by COM unregistration: removes what Register wrote. What is already gone is skipped.
+    /// </summary>
+    [ComUnregisterFunction]
+    public static void Unregister(Type t)
+    {
+      PreviewHandlerAttribute attr = (PreviewHandlerAttribute)Attribute.GetCustomAttribute(t, typeof(PreviewHandlerAttribute));
+      if (attr == null)
+      {
+        return;
+      }
+
+      string guid = t.GUID.ToString("B");
+      using (RegistryKey key = Registry.ClassesRoot.OpenSubKey("CLSID\\" + guid, true))
+      {
+        if (key != null)
+        {
+          key.DeleteValue("DisplayName", false);
+          key.DeleteValue("AppID", false);
+        }
+      }
+
+      Registry.ClassesRoot.DeleteSubKeyTree("AppID\\" + attr.AppId, false);
+
+      using (RegistryKey key = Registry.LocalMachine.OpenSubKey(c_previewHandlers, true))
+      {
+        if (key != null)
+        {
+          key.DeleteValue(guid, false);
+        }
+      }
+
+      foreach (string extension in attr.Extension.Split(';'))
+      {
+        Registry.ClassesRoot.DeleteSubKeyTree(extension + c_previewHandlerShellEx, false);
+      }
     }
 
     [DllImport("user32.dll")]
