@@ -234,7 +234,7 @@ namespace Connectivity.PreviewHandler
 
         private void SetPaperColorToWhite_()
         {
-            m_iAdPageViewer.PaperColor = 0x00FD02FFu;
+            m_iAdPageViewer.PaperColor = 0x00FFFFFFu;
         }
 
         public void Print(
