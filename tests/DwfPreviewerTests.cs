@@ -50,6 +50,15 @@ namespace Connectivity.PreviewHandler.Tests
             return previewer;
         }
 
+        /// <summary>
+        /// A stand-in printer: a folder in the spool folder.
+        /// </summary>
+        private string MakePrinter(string name)
+        {
+            Environment.SetEnvironmentVariable("PRINTUTIL_SPOOL", m_folder);
+            return Directory.CreateDirectory(Path.Combine(m_folder, name)).FullName;
+        }
+
         private static DwfWrapperControl FindWrapper(Control control)
         {
             return control as DwfWrapperControl ?? control.Controls.Cast<Control>().Select(FindWrapper).FirstOrDefault(c => c != null);
@@ -215,9 +224,7 @@ namespace Connectivity.PreviewHandler.Tests
         [Fact]
         public void PrintWritesTheViewAndColourSettingsToTheNamedPrinter()
         {
-            string printer = Path.Combine(m_folder, "Plotter");
-            Directory.CreateDirectory(printer);
-            Environment.SetEnvironmentVariable("PRINTUTIL_SPOOL", m_folder);
+            string printer = MakePrinter("Plotter");
             DwfPreviewer previewer = Open();
             previewer.ApplyColorSetting_BlackAndWhite();
             previewer.SetPaperColorToWhite();
@@ -233,9 +240,7 @@ namespace Connectivity.PreviewHandler.Tests
         [Fact]
         public void PrintOf3DTakesTheWholeExtentAndSkipsAnUnknownPrinterOrThrowsOnAnUnknownPaper()
         {
-            string printer = Path.Combine(m_folder, "Plotter");
-            Directory.CreateDirectory(printer);
-            Environment.SetEnvironmentVariable("PRINTUTIL_SPOOL", m_folder);
+            string printer = MakePrinter("Plotter");
             DwfPreviewer previewer = Open();
 
             previewer.Print(m_file, 1, 5, 2, 6, 0, 0, false, "A4", "Other", 0, 1, false);
