@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Connectivity.EDMDwfWrapper;
-using Connectivity.PreviewHandler;
 using Connectivity.PreviewHandler.COMInterop;
 using Connectivity.PreviewHandler.Utils;
 using Microsoft.Win32;
