@@ -145,7 +145,7 @@ namespace Connectivity.PreviewHandler
                     using (RegistryKey HKEY_CLASSES_ROOT_WOW64 = Registry.ClassesRoot.OpenSubKey("Wow6432Node\\CLSID"))
                     {
                         using (RegistryKey previewHandlerGuidKey = 
-                            HKEY_CLASSES_ROOT_WOW64.OpenSubKey(c_PreviewHandlerGuid, true))
+                            HKEY_CLASSES_ROOT_WOW64.OpenSubKey(c_PreviewHandlerGuid))
                         {
                             // For example, "1" gives true and "0" gives false. A value such as
                             // "yes" throws FormatException, which also gives false.
