@@ -39,6 +39,8 @@ namespace Connectivity.PreviewHandler
 
             private ServiceHost m_dwfWrapperDirtyServiceHost;
 
+            private ChannelFactory<IDwfWrapperSaveService> m_dwfWrapperSaveServiceChannelFactory;
+
             public override void Load(FileInfo file)
             {
                 // The flag is read once. It sets the viewer's edit mode and decides whether any
@@ -86,6 +88,13 @@ namespace Connectivity.PreviewHandler
                     {
                         m_dwfWrapperDirtyServiceHost.Abort();
                         m_dwfWrapperDirtyServiceHost.Close();
+                    } // if
+
+                    if (m_dwfWrapperSaveServiceChannelFactory != null)
+                    {
+                        // Aborting the factory closes the save service channel it made.
+                        m_dwfWrapperSaveServiceChannelFactory.Abort();
+                        m_dwfWrapperSaveServiceChannelFactory = null;
                     } // if
 
                     if (m_dwfWrapperControl != null)
@@ -246,10 +255,10 @@ namespace Connectivity.PreviewHandler
                     var addressString = string.Format("net.pipe://localhost/JALRANIXDwfWrapperSave{0}", port);
                     System.ServiceModel.Channels.Binding binding = new NetNamedPipeBinding();
                     EndpointAddress endPointAddress = new EndpointAddress(addressString);
-                    ChannelFactory<IDwfWrapperSaveService> channelFactory = new
+                    m_dwfWrapperSaveServiceChannelFactory = new
                         ChannelFactory<IDwfWrapperSaveService>(binding);
 
-                    return channelFactory.CreateChannel(endPointAddress);
+                    return m_dwfWrapperSaveServiceChannelFactory.CreateChannel(endPointAddress);
                 }
                 catch
                 {
