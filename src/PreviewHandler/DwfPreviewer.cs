@@ -337,20 +337,20 @@ namespace Connectivity.PreviewHandler
         /// </summary>
         public DwfPreviewer(){}
 
-        private DesignReviewPlotHelper m_instance;
+        private DesignReviewPlotHelper m_plotHelper;
         /// <summary>
         /// The helper is created lazily on the preview thread, so the viewer control it wraps
         /// belongs to that thread. The helper later marshals every call back there.
         /// </summary>
-        private IDesignReviewPlotHelper m_designReviewPlotHelper
+        private IDesignReviewPlotHelper PlotHelper
         {
             get
             {
-                if (m_instance == null)
+                if (m_plotHelper == null)
                 {
-                    InvokeOnPreviewThread(new MethodInvoker(() => m_instance = new DesignReviewPlotHelper()));
+                    InvokeOnPreviewThread(() => m_plotHelper = new DesignReviewPlotHelper());
                 }
-                return m_instance;
+                return m_plotHelper;
             }
         }
 
@@ -361,57 +361,57 @@ namespace Connectivity.PreviewHandler
 
         public void SetDwfWrapperControlsExpressViewerControlSourcePath(string sourcePath)
         {
-            m_designReviewPlotHelper.SetDwfWrapperControlsExpressViewerControlSourcePath(sourcePath);
+            PlotHelper.SetDwfWrapperControlsExpressViewerControlSourcePath(sourcePath);
         }
 
         public void WaitForPageLoaded()
         {
-            m_designReviewPlotHelper.WaitForPageLoaded();
+            PlotHelper.WaitForPageLoaded();
         }
 
         public void SetCurrentSection(string sectionTitle)
         {
-            m_designReviewPlotHelper.SetCurrentSection(sectionTitle);
+            PlotHelper.SetCurrentSection(sectionTitle);
         }
 
         public void SetCurrentPage(string pageTitle)
         {
-            m_designReviewPlotHelper.SetCurrentPage(pageTitle);
+            PlotHelper.SetCurrentPage(pageTitle);
         }
 
         public string GetCurrentSectionTypeName()
         {
-            return m_designReviewPlotHelper.GetCurrentSectionTypeName();
+            return PlotHelper.GetCurrentSectionTypeName();
         }
 
         public void GetViewRect(out double left, out double bottom, out double right, out double top)
         {
-            m_designReviewPlotHelper.GetViewRect(out left, out bottom, out right, out top);
+            PlotHelper.GetViewRect(out left, out bottom, out right, out top);
         }
 
         public void SetViewRect(double left, double bottom, double right, double top)
         {
-            m_designReviewPlotHelper.SetViewRect(left, bottom, right, top);
+            PlotHelper.SetViewRect(left, bottom, right, top);
         }
 
         public void ApplyColorSetting_RestoreColors()
         {
-            m_designReviewPlotHelper.ApplyColorSetting_RestoreColors();
+            PlotHelper.ApplyColorSetting_RestoreColors();
         }
 
         public void ApplyColorSetting_BlackAndWhite()
         {
-            m_designReviewPlotHelper.ApplyColorSetting_BlackAndWhite();
+            PlotHelper.ApplyColorSetting_BlackAndWhite();
         }
 
         public void ApplyColorSetting_ClearScale()
         {
-            m_designReviewPlotHelper.ApplyColorSetting_ClearScale();
+            PlotHelper.ApplyColorSetting_ClearScale();
         }
 
         public void SetPaperColorToWhite()
         {
-            m_designReviewPlotHelper.SetPaperColorToWhite();
+            PlotHelper.SetPaperColorToWhite();
         }
 
         public void Print(
@@ -424,23 +424,23 @@ namespace Connectivity.PreviewHandler
             bool blackAndWhite
             )
         {
-            m_designReviewPlotHelper.Print(fullFilename,
+            PlotHelper.Print(fullFilename,
                 left, right, bottom, top, width, height, is3dFile,
                 printPaperName, device, orientation, numCopies, blackAndWhite);
         }
 
         public void SaveToBitmap(string bitmapFullPath, int width, int height)
         {
-            m_designReviewPlotHelper.SaveToBitmap(bitmapFullPath, width, height);
+            PlotHelper.SaveToBitmap(bitmapFullPath, width, height);
         }
 
         /// <summary>
-        /// Clearing m_instance lets a later call create a fresh helper.
+        /// Clearing m_plotHelper lets a later call create a fresh helper.
         /// </summary>
         public void Dispose()
         {
-            m_designReviewPlotHelper.Dispose();
-            m_instance = null;
+            PlotHelper.Dispose();
+            m_plotHelper = null;
         }
     }
 }
