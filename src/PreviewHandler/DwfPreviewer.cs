@@ -115,11 +115,8 @@ namespace Connectivity.PreviewHandler
                     // the old host.
                     if (m_dwfWrapperDirtyServiceHost != null)
                     {
-                        if (m_dwfWrapperDirtyServiceHost != null)
-                        {
-                            ((IDisposable)m_dwfWrapperDirtyServiceHost).Dispose();
-                            m_dwfWrapperDirtyServiceHost = null;
-                        } // if
+                        ((IDisposable)m_dwfWrapperDirtyServiceHost).Dispose();
+                        m_dwfWrapperDirtyServiceHost = null;
                     } // if
                 } // finally
             }
@@ -151,10 +148,10 @@ namespace Connectivity.PreviewHandler
 
                     // If the IC view control is added to an jalranix app, the following value is set to 1
                     // Otherwise, the default is 0 (which will catch jalranix dwf preview handler)
-                    using (RegistryKey HKEY_CLASSES_ROOT_WOW64 = Registry.ClassesRoot.OpenSubKey("Wow6432Node\\CLSID"))
+                    using (RegistryKey wow64ClsidKey = Registry.ClassesRoot.OpenSubKey("Wow6432Node\\CLSID"))
                     {
                         using (RegistryKey previewHandlerGuidKey = 
-                            HKEY_CLASSES_ROOT_WOW64.OpenSubKey(c_PreviewHandlerGuid))
+                            wow64ClsidKey.OpenSubKey(c_PreviewHandlerGuid))
                         {
                             // For example, "1" gives true and "0" gives false. A value such as
                             // "yes" throws FormatException, which also gives false.
@@ -224,11 +221,9 @@ namespace Connectivity.PreviewHandler
                 {
                     if (m_dwfWrapperSaveService != null)
                     {
-                        // Dirty
-                        var dirty = m_dwfWrapperControl.Dirty;
-
-                        // DwfWrapperSaveService
-                        var result = m_dwfWrapperSaveService.BeginSaveDwfFile(e.FileName, dirty);
+                        var result = m_dwfWrapperSaveService.BeginSaveDwfFile(
+                            e.FileName,
+                            m_dwfWrapperControl.Dirty);
                         e.FileName = result.FileName;
                         e.Continue = result.Continue;
                     } // if
@@ -243,16 +238,16 @@ namespace Connectivity.PreviewHandler
             /// This only builds a client proxy and makes no call. A host that is not listening
             /// shows up at the first call, and the event handlers catch that.
             /// </summary>
-            private IDwfWrapperSaveService GetDwfWrapperSaveService(string port)
+            private IDwfWrapperSaveService GetDwfWrapperSaveService(string parentHwnd)
             {
                 try
                 {
-                    if (string.IsNullOrEmpty(port))
+                    if (string.IsNullOrEmpty(parentHwnd))
                     {
                         return null;
                     } // if
                     
-                    var addressString = string.Format("net.pipe://localhost/JALRANIXDwfWrapperSave{0}", port);
+                    var addressString = string.Format("net.pipe://localhost/JALRANIXDwfWrapperSave{0}", parentHwnd);
                     System.ServiceModel.Channels.Binding binding = new NetNamedPipeBinding();
                     EndpointAddress endPointAddress = new EndpointAddress(addressString);
                     m_dwfWrapperSaveServiceChannelFactory = new
@@ -287,9 +282,7 @@ namespace Connectivity.PreviewHandler
                     }
 
                     DwfWrapperDirtyServiceHost dwfWrapperDirtyServiceHost = new DwfWrapperDirtyServiceHost();
-                    var uriBaseAddress = string.Format(c_Uri, ParentHwnd);
-
-                    var baseAddressUri = new Uri(uriBaseAddress);
+                    var baseAddressUri = new Uri(string.Format(c_Uri, ParentHwnd));
                     // The field is assigned before Open, so Unload still aborts and disposes the
                     // host if Open throws.
                     m_dwfWrapperDirtyServiceHost = new ServiceHost(dwfWrapperDirtyServiceHost, baseAddressUri);
@@ -316,14 +309,14 @@ namespace Connectivity.PreviewHandler
                 } // catch
             }
 
-            private void DwfWrapperDirtyServiceHostInstance_OnSave(string obj)
+            private void DwfWrapperDirtyServiceHostInstance_OnSave(string fileName)
             {
-                m_dwfWrapperControl.Save(true, obj);
+                m_dwfWrapperControl.Save(true, fileName);
             }
 
-            private void DwfWrapperDirtyServiceHostInstance_OnSetDirty(bool obj)
+            private void DwfWrapperDirtyServiceHostInstance_OnSetDirty(bool dirty)
             {
-                m_dwfWrapperControl.Dirty = obj;
+                m_dwfWrapperControl.Dirty = dirty;
             }
 
             private bool DwfWrapperDirtyServiceHostInstance_OnGetDirty()
