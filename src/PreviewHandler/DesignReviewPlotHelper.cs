@@ -40,21 +40,21 @@ namespace Connectivity.PreviewHandler
         public DesignReviewPlotHelper()
         {
             m_dwfWrapperControl = new DwfWrapperControl();
-            m_iAdECompositeViewer = ((IAdECompositeViewer)m_dwfWrapperControl.ExpressViewerControl.ECompositeViewer);
-            m_iAdPageViewer = ((IAdPageViewer2)m_iAdECompositeViewer.DocumentHandler);
-        if (m_iAdPageViewer.PaperVisible)
-        {
-            m_iAdPageViewer.PaperVisible = false;
-        }
+            m_iAdECompositeViewer = (IAdECompositeViewer)m_dwfWrapperControl.ExpressViewerControl.ECompositeViewer;
+            m_iAdPageViewer = (IAdPageViewer2)m_iAdECompositeViewer.DocumentHandler;
+            if (m_iAdPageViewer.PaperVisible)
+            {
+                m_iAdPageViewer.PaperVisible = false;
+            }
 
             m_iAdPageViewer.MarkupsVisible = false;
         }
         #endregion
 
-        #region IDesignReviewHelper Members
+        #region IDesignReviewPlotHelper Members
         public void Dispose()
         {
-            InvokeIfRequired(new System.Action(Dispose_));
+            InvokeIfRequired(Dispose_);
         }
 
         private void Dispose_()
@@ -74,7 +74,7 @@ namespace Connectivity.PreviewHandler
 
         public void WaitForPageLoaded()
         {
-            InvokeIfRequired(new System.Action(WaitForPageLoaded_));
+            InvokeIfRequired(WaitForPageLoaded_);
         }
 
         private void WaitForPageLoaded_()
@@ -89,7 +89,7 @@ namespace Connectivity.PreviewHandler
 
         private void SetCurrentSection_(string sectionTitle)
         {
-        var current = CurrentSection;
+            var current = CurrentSection;
             if (current != null)
             {
                 if (DoesSectionTitleMatch(current, sectionTitle))
@@ -140,7 +140,7 @@ namespace Connectivity.PreviewHandler
 
         public string GetCurrentSectionTypeName()
         {
-            return InvokeIfRequired(new Func<string>(GetCurrentSectionTypeName_));
+            return InvokeIfRequired(GetCurrentSectionTypeName_);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Connectivity.PreviewHandler
             {
                 // The elements must be boxed doubles so the unboxing casts below succeed. The
                 // zeros are placeholders that the call overwrites.
-                object[] result = new object[] { (double)0, (double)0, (double)0, (double)0 };
+                object[] result = new object[] { 0.0, 0.0, 0.0, 0.0 };
                 m_dwfWrapperControl.Invoke(new GetViewRectDelegate(GetViewRect_), result);
 
                 left = (double)result[0];
@@ -189,7 +189,7 @@ namespace Connectivity.PreviewHandler
 
         public void SetViewRect(double left, double bottom, double right, double top)
         {
-            InvokeIfRequired(new System.Action(() => SetViewRect_(left, bottom, right, top)));
+            InvokeIfRequired(() => SetViewRect_(left, bottom, right, top));
         }
 
         private void SetViewRect_(double left, double bottom, double right, double top)
@@ -199,7 +199,7 @@ namespace Connectivity.PreviewHandler
 
         public void ApplyColorSetting_RestoreColors()
         {
-            InvokeIfRequired(new System.Action(ApplyColorSetting_RestoreColors_));
+            InvokeIfRequired(ApplyColorSetting_RestoreColors_);
         }
 
         private void ApplyColorSetting_RestoreColors_()
@@ -209,7 +209,7 @@ namespace Connectivity.PreviewHandler
 
         public void ApplyColorSetting_BlackAndWhite()
         {
-            InvokeIfRequired(new System.Action(ApplyColorSetting_BlackAndWhite_));
+            InvokeIfRequired(ApplyColorSetting_BlackAndWhite_);
         }
 
         private void ApplyColorSetting_BlackAndWhite_()
@@ -219,7 +219,7 @@ namespace Connectivity.PreviewHandler
 
         public void ApplyColorSetting_ClearScale()
         {
-            InvokeIfRequired(new System.Action(ApplyColorSetting_ClearScale_));
+            InvokeIfRequired(ApplyColorSetting_ClearScale_);
         }
 
         private void ApplyColorSetting_ClearScale_()
@@ -229,7 +229,7 @@ namespace Connectivity.PreviewHandler
 
         public void SetPaperColorToWhite()
         {
-            InvokeIfRequired(new System.Action(SetPaperColorToWhite_));
+            InvokeIfRequired(SetPaperColorToWhite_);
         }
 
         private void SetPaperColorToWhite_()
@@ -321,11 +321,11 @@ namespace Connectivity.PreviewHandler
                     // The background is cleared to white so any area the viewer leaves unpainted
                     // comes out white.
                     graphics.Clear(Color.White);
-                    var intPtr = graphics.GetHdc();
-                    m_iAdPageViewer.DrawToDC(intPtr.ToInt32(), 0, 0, bitmap.Width, bitmap.Height);
+                    var hdc = graphics.GetHdc();
+                    m_iAdPageViewer.DrawToDC(hdc.ToInt32(), 0, 0, bitmap.Width, bitmap.Height);
                     // The HDC is released and the Graphics disposed before Save, so the drawing is
                     // in the bitmap when it is written.
-                    graphics.ReleaseHdc(intPtr);
+                    graphics.ReleaseHdc(hdc);
                 }
                 bitmap.Save(bitmapFullPath, ImageFormat.Bmp);
             } // using
@@ -393,7 +393,7 @@ namespace Connectivity.PreviewHandler
         /// The action is wrapped in a Func&lt;bool&gt; so one marshalling path serves both void and
         /// value-returning calls.
         /// </summary>
-        private void InvokeIfRequired(System.Action a)
+        private void InvokeIfRequired(Action a)
         {
             Func<bool> f = () =>
             {
@@ -411,7 +411,7 @@ namespace Connectivity.PreviewHandler
         {
             if (m_dwfWrapperControl.InvokeRequired)
             {
-                return (TResult)(m_dwfWrapperControl.Invoke(f));
+                return (TResult)m_dwfWrapperControl.Invoke(f);
             }
 
             return f();
