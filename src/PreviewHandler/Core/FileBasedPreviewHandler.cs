@@ -1,7 +1,6 @@
 using System.IO;
 using System.Runtime.InteropServices;
 using Connectivity.PreviewHandler.COMInterop;
-using Connectivity.PreviewHandler.Core;
 
 namespace Connectivity.PreviewHandler.Core
 {
