@@ -9,7 +9,6 @@ using Connectivity.Explorer.Document;
 using Connectivity.PreviewHandler.Core;
 using Connectivity.PreviewHandler.Utils;
 using Microsoft.Win32;
-using Control = System.Windows.Forms.Control;
 
 namespace Connectivity.PreviewHandler
 {
